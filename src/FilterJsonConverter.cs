@@ -144,7 +144,10 @@ namespace FluentFilter
 
         public override FilterNode ReadJson(JsonReader reader, Type objectType, FilterNode existingValue, bool hasExistingValue, JsonSerializer serializer)
         {
-            // Assumes an object token; a JSON null here makes JObject.Load throw.
+            // A JSON null yields a null node rather than an exception.
+            if (reader.TokenType == JsonToken.Null)
+                return null;
+
             var jsonObject = JObject.Load(reader);
 
             // A Property key marks a condition and a Filters key marks a group; Property is

@@ -117,6 +117,16 @@ public class FilterTests
     }
 
     [Fact]
+    public void NullRootSurvivesSavingAndLoading()
+    {
+        var loaded = FilterDeserializer.FromJson<Person>(new Filter<Person>(null!).ToJson());
+        Assert.Null(loaded.RootNode);
+
+        loaded.Adicionar(Condition("Name", ConditionalOperatorEnum.Equals, "Carla"));
+        Assert.Equal("Carla", Names(loaded));
+    }
+
+    [Fact]
     public void LimparAndAdicionarRebuildTheFilter()
     {
         var filter = Filter<Person>.Add(p => p.Age, ConditionalOperatorEnum.GreaterThan, 0);

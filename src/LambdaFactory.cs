@@ -27,14 +27,14 @@ public static class LambdaFactory<T>
             switch (filter.Operator)
             {
                 case ConditionalOperatorEnum.Equals:
-                    // The constant is typed as the non-nullable type, so a null Value with a
-                    // non-nullable type fails here.
+                    // The constant is typed as the member's own type, so a null Value fails here
+                    // only for a non-nullable value type.
                     var equalValue = Expression.Constant(
                             ConvertValue(filter.Value, prop.Type),
-                            GetNullableSafeType(prop.Type));
+                            prop.Type);
 
-                    // For a nullable property, e.g. int?, the member is converted to int; the
-                    // comparison then throws at run time when the member is null.
+                    // For a nullable property, e.g. int?, the comparison is lifted: a null member
+                    // equals only a null Value.
                     return Expression.Equal(
                         EnsureMatchingType(prop, equalValue.Type),
                         equalValue);
@@ -44,7 +44,7 @@ public static class LambdaFactory<T>
 
                     var differentValue = Expression.Constant(
                             ConvertValue(filter.Value, prop.Type),
-                            GetNullableSafeType(prop.Type));
+                            prop.Type);
 
                     return Expression.NotEqual(
                         EnsureMatchingType(prop, differentValue.Type),
@@ -54,7 +54,7 @@ public static class LambdaFactory<T>
 
                     var greaterThanValue = Expression.Constant(
                             ConvertValue(filter.Value, prop.Type),
-                            GetNullableSafeType(prop.Type));
+                            prop.Type);
 
 
                     return Expression.GreaterThan(
@@ -65,7 +65,7 @@ public static class LambdaFactory<T>
 
                     var lessThanValue = Expression.Constant(
                         ConvertValue(filter.Value, prop.Type),
-                        GetNullableSafeType(prop.Type));
+                        prop.Type);
 
                     return Expression.LessThan(
                         EnsureMatchingType(prop, lessThanValue.Type),
@@ -75,7 +75,7 @@ public static class LambdaFactory<T>
 
                     var greaterThanOrEqualValue = Expression.Constant(
                             ConvertValue(filter.Value, prop.Type),
-                            GetNullableSafeType(prop.Type));
+                            prop.Type);
 
 
                     return Expression.GreaterThanOrEqual(
@@ -86,7 +86,7 @@ public static class LambdaFactory<T>
 
                     var lessThanOrEqualValue = Expression.Constant(
                         ConvertValue(filter.Value, prop.Type),
-                        GetNullableSafeType(prop.Type));
+                        prop.Type);
 
                     return Expression.LessThanOrEqual(
                         EnsureMatchingType(prop, lessThanOrEqualValue.Type),
@@ -122,11 +122,11 @@ public static class LambdaFactory<T>
 
                     var start = Expression.Constant(
                         ConvertValue(values[0], memberType),
-                        GetNullableSafeType(memberType));
+                        memberType);
 
                     var end = Expression.Constant(
                         ConvertValue(values[1], memberType),
-                        GetNullableSafeType(memberType));
+                        memberType);
 
                     var lower = EnsureMatchingType(prop, start.Type);
                     var upper = EnsureMatchingType(prop, end.Type);
@@ -197,9 +197,6 @@ public static class LambdaFactory<T>
         return Convert.ChangeType(value, underlying);
 
     }
-
-    private static Type GetNullableSafeType(Type type) =>
-    Nullable.GetUnderlyingType(type) ?? type;
 
     /// <summary>
     /// Wraps the member in a Convert so both operands of a binary expression share one type.

@@ -82,6 +82,19 @@ public class FilterTests
     }
 
     [Fact]
+    public void NullablePropertyComparesLikeCSharp()
+    {
+        string On(ConditionalOperatorEnum op, object? value) =>
+            Names(new Filter<Person>(Condition("Score", op, value)));
+
+        Assert.Equal("Ana,Diego", On(ConditionalOperatorEnum.Equals, 9));
+        Assert.Equal("Bruno", On(ConditionalOperatorEnum.Equals, null));
+        Assert.Equal("Bruno,Carla", On(ConditionalOperatorEnum.Different, 9));
+        Assert.Equal("Ana,Diego", On(ConditionalOperatorEnum.GreaterThan, 4));
+        Assert.Equal("Ana,Carla,Diego", On(ConditionalOperatorEnum.Between, new object[] { 4, 9 }));
+    }
+
+    [Fact]
     public void ToJsonWritesGroupsAndConditions()
     {
         var json = Filter<Person>.Add(p => p.Status, ConditionalOperatorEnum.Equals, Status.Inactive)

@@ -56,7 +56,7 @@ namespace FluentFilter
         public Filter<T> Or<TProperty>(Expression<Func<T, TProperty>> propertyExpr, ConditionalOperatorEnum op, object value)
         {
             var right = Add(propertyExpr, op, value);
-            _root = Combine(_root, right!._root, LogicalOperatorEnum.Or);
+            _root = Combine(_root, right._root, LogicalOperatorEnum.Or);
             return this;
         }
 

@@ -161,11 +161,9 @@ public static class LambdaFactory<T>
             Expression exprReturn = expressions[0];
             for (int i = 1; i < expressions.Count; i++)
             {
-                var binaryOp = group.LogicalOperator == LogicalOperatorEnum.And
+                exprReturn = group.LogicalOperator == LogicalOperatorEnum.And
                     ? Expression.AndAlso(exprReturn, expressions[i])
                     : Expression.OrElse(exprReturn, expressions[i]);
-
-                exprReturn = binaryOp;
             }
             return exprReturn;
         }

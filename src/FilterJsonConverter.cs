@@ -63,7 +63,7 @@ namespace FluentFilter
             var valueToken = jsonObject[nameof(FilterCondition.Value)];
 
             // Arrays come back as object[] of plain values, which is what Between in LambdaFactory
-            // expects as an IList<object>.
+            // expects as an IList.
             if (valueToken is JArray jarr)
             {
                 var listaTratada = new List<object>();

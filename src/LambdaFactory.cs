@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
@@ -115,7 +116,7 @@ public static class LambdaFactory<T>
                 case ConditionalOperatorEnum.Between:
                     // Needs exactly two items, e.g. [10, 20], giving p.X >= 10 && p.X <= 20 with
                     // both ends inclusive.
-                    if (filter.Value is not IList<object> values || values.Count != 2)
+                    if (filter.Value is not IList values || values.Count != 2)
                     {
                         throw new ArgumentException("Para o operador Between, o valor deve ser uma coleção com exatamente dois elementos.");
                     }

@@ -71,6 +71,7 @@ public class FilterTests
     [InlineData(ConditionalOperatorEnum.StartsWith, "Name", "D", "Diego")]
     [InlineData(ConditionalOperatorEnum.EndsWith, "Name", "a", "Ana,Carla")]
     [InlineData(ConditionalOperatorEnum.Between, "Age", new object[] { 25, 34 }, "Ana,Diego")]
+    [InlineData(ConditionalOperatorEnum.Between, "Age", new[] { 25, 34 }, "Ana,Diego")]
     [InlineData(ConditionalOperatorEnum.IsNull, "Score", null, "Bruno")]
     [InlineData(ConditionalOperatorEnum.IsNotNull, "Score", null, "Ana,Carla,Diego")]
     [InlineData(ConditionalOperatorEnum.Equals, "Age", 34L, "Ana")]
